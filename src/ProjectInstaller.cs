@@ -40,7 +40,7 @@ namespace IDEEService
             // out entirely.
             if (!string.IsNullOrEmpty(DbPass))
                 connSttings = new ConnectionStringSettings
-                                ("connDB",
+                                ("ConnDB",
                                     "Application Name=Ava-IDEEService;" +
                                     "EntityAdminDatabase=" + DbName + ";" +
                                     "Database=" + DbName + ";" +
@@ -53,7 +53,7 @@ namespace IDEEService
                                     "ConnectionPruningInterval=5;", "Npgsql");
             else
                 connSttings = new ConnectionStringSettings
-                        ("connDB",
+                        ("ConnDB",
                             "Application Name=Ava-IDEEService;" +
                             "EntityAdminDatabase=" + DbName + ";" +
                             "Database=" + DbName + ";" +
@@ -109,18 +109,21 @@ namespace IDEEService
                 config.AppSettings.Settings.Add(pChave, pValor);
 
             config.Save();
+            ConfigurationManager.RefreshSection(pSecao == enuSecao.ConnectionString ? "connectionStrings" : "appSettings");
 
 
         }
 
         public static String LerConfiguracao(String pChave, enuSecao pSecao)
         {
-            // When the key is absent the lookup returns null, so the ToString call throws. A
-            // connection string entry returns its connection text.
+            // When the key is absent the lookup returns null, so the call after it throws. A
+            // connection string entry returns its connection text. The file is read anew, as Mono's
+            // RefreshSection leaves ConfigurationManager's cached sections as they were.
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             if (pSecao == enuSecao.ConnectionString)
-                return ConfigurationManager.ConnectionStrings[pChave].ToString();
+                return config.ConnectionStrings.ConnectionStrings[pChave].ToString();
             else
-                return ConfigurationManager.AppSettings[pChave].ToString();
+                return config.AppSettings.Settings[pChave].Value;
         }
 
         protected override void Dispose(bool disposing)

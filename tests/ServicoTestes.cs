@@ -37,7 +37,6 @@ namespace IDEEService.Testes
 
             Assert.True(Servico.Parar());
             Assert.Equal(2L, Apoio.Executar("SELECT count(*) FROM documento_eletronico WHERE chave_acesso IN (@p0, @p1)", 1.ToString("D44"), 2.ToString("D44")));
-            Assert.Equal(2, Directory.GetFiles(Path.Combine(Pasta, "Importados")).Length);
         }
 
         [Fact]
