@@ -19,6 +19,7 @@ namespace IDEEService
         Thread threadServico;
         IContainer components;
         bool bNonStop = true;
+        ManualResetEvent eventoParada = new ManualResetEvent(false);
 
         public IDEEService()
         {
@@ -50,9 +51,10 @@ namespace IDEEService
 
         protected override void OnStop()
         {
-            // The worker checks this flag only between cycles. Join therefore blocks until the
-            // current import and any pause already under way have finished.
+            // The worker checks this flag only between cycles, and the event ends any pause under
+            // way. Join therefore blocks until the current import has finished.
             bNonStop = false;
+            eventoParada.Set();
             threadServico.Join();
         }
 
@@ -81,7 +83,7 @@ namespace IDEEService
                 }
 
                 if (bNonStop)
-                    Thread.Sleep(BuscaTempoPadrao(pProcessarCTe.ParametroSistema.TempoPadraoProcessamento));
+                    eventoParada.WaitOne(BuscaTempoPadrao(pProcessarCTe.ParametroSistema.TempoPadraoProcessamento));
             }
 
             if (!bNonStop)

@@ -27,7 +27,7 @@ namespace IDEEService.Testes
         [Fact]
         public void ServicoImportaOsDocumentosEParaNoStop()
         {
-            String Pasta = Apoio.NovaPasta(0);
+            String Pasta = Apoio.NovaPasta(1);
             File.WriteAllText(Path.Combine(Pasta, "cte.xml"), Apoio.Documento("CTe", 1));
             File.WriteAllText(Path.Combine(Pasta, "nfe.xml"), Apoio.Documento("NFe", 2));
             ServicoTeste Servico = new ServicoTeste();
