@@ -37,9 +37,9 @@ namespace IDEEService
             }
             catch (Exception ex)
             {
-                String Mensagem = ex.Message == null ? "" : ex.Message.ToString();
+                String Mensagem = ex.Message == null ? "" : ex.Message;
                 String InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 String Conexao = ConexaoSemSenha();
 
                 EventoWindows.GravarEvento("Ava-IDEEService", "ServicoImportacaoDocumentoEletronico", $"Message: {Mensagem};\r\n InnerException: {InnerException};\r\n StackTrace: {StackTrace};\r\n Conexao: {Conexao}", EventLogEntryType.Error, null);
@@ -74,9 +74,9 @@ namespace IDEEService
                 }
                 catch (Exception ex)
                 {
-                    String Mensagem = ex.Message == null ? "" : ex.Message.ToString();
+                    String Mensagem = ex.Message == null ? "" : ex.Message;
                     String InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                    String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                    String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                     String Conexao = ConexaoSemSenha();
 
                     EventoWindows.GravarEvento("Ava-IDEEService", "ServicoImportacaoDocumentoEletronico", $"Message: {Mensagem};\r\n InnerException: {InnerException};\r\n StackTrace: {StackTrace};\r\n Conexao: {Conexao}", EventLogEntryType.Error, null);
@@ -104,9 +104,9 @@ namespace IDEEService
             }
             catch (Exception ex)
             {
-                String Mensagem = ex.Message == null ? "" : ex.Message.ToString();
+                String Mensagem = ex.Message == null ? "" : ex.Message;
                 String InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 String Conexao = ConexaoSemSenha();
 
                 EventoWindows.GravarEvento("Ava-IDEEService", "ServicoImportacaoDocumentoEletronico", $"Message: {Mensagem};\r\n InnerException: {InnerException};\r\n StackTrace: {StackTrace};\r\n Conexao: {Conexao}", EventLogEntryType.Error, null);
