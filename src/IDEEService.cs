@@ -65,12 +65,12 @@ namespace IDEEService
         /// </summary>
         void Processar()
         {
-            ConsultarImportarDocumento pProcessarCTe = new ConsultarImportarDocumento();
+            ConsultarImportarDocumento Importador = new ConsultarImportarDocumento();
             while (bNonStop)
             {
                 try
                 {
-                    pProcessarCTe.ExecutarProcedimento();
+                    Importador.ExecutarProcedimento();
                 }
                 catch (Exception ex)
                 {
@@ -83,14 +83,14 @@ namespace IDEEService
                 }
 
                 if (bNonStop)
-                    eventoParada.WaitOne(BuscaTempoPadrao(pProcessarCTe.ParametroSistema.TempoPadraoProcessamento));
+                    eventoParada.WaitOne(BuscaTempoPadrao(Importador.ParametroSistema.TempoPadraoProcessamento));
             }
 
             if (!bNonStop)
             {
                 // The stop is passed on to the importer object before this thread ends.
-                pProcessarCTe.bNonStop = false;
-                pProcessarCTe.RemoveThreadLista(null);
+                Importador.bNonStop = false;
+                Importador.RemoveThreadLista(null);
             }
         }
         TimeSpan BuscaTempoPadrao(Int32 TempoMinuto)
