@@ -64,9 +64,6 @@ namespace IDEEService
                             "ConnectionIdleLifetime=5;" +
                             "ConnectionPruningInterval=5;", "Npgsql");
 
-            //Pegando o caminho do executável
-            var target = Path.Combine(Path.GetDirectoryName(Context.Parameters["assemblypath"]), "..");
-
             //Alterando o arquivo de configuração
             Configuration config = ConfigurationManager.OpenExeConfiguration(Context.Parameters["assemblypath"]);
 
